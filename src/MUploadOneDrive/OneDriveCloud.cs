@@ -30,7 +30,7 @@ namespace MUploadOneDrive
 
         public override string AuthorizeUrl()
         {
-            return string.Format("https://login.microsoftonline.com/common/oauth2/v2.0/authorize?client_id={0}&scope={1}&response_type=code & redirect_uri ={2}", SoftwareId(), Scope(), RedirectUrl());
+            return string.Format("https://login.microsoftonline.com/common/oauth2/v2.0/authorize?client_id={0}&scope={1}&response_type=code&redirect_uri={2}", SoftwareId(), Scope(), RedirectUrl());
         }
 
         public override string RedirectUrl()
