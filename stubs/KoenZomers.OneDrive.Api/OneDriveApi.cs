@@ -1,4 +1,4 @@
-// Stand-in for the KoenZomers.OneDrive.Api package: its drive is the folder OneDrive beside the program.
+// Stand-in for the KoenZomers.OneDrive.Api package, on a drive folder beside the program.
 using KoenZomers.OneDrive.Api.Entities;
 using Newtonsoft.Json;
 using System;
