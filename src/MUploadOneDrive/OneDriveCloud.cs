@@ -149,7 +149,7 @@ namespace MUploadOneDrive
 
             dynamic json = JObject.Parse(data.OriginalJson);
             string displayName = json["createdBy"]["user"]["displayName"].ToString();
-            string email = json["createdBy"]["user"]["email"].ToString();
+            string email = json["createdBy"]["user"]["email"]?.ToString();
             return new UserInfo() { Name = displayName, Email = email };
         }
 
