@@ -62,7 +62,7 @@ namespace MUploadOneDrive
             }
             oneDriveApi.UploadProgressChanged += OneDriveApi_UploadProgressChanged;
             par.UploadRatio = 0;
-            var data = await oneDriveApi.UploadFile(par.FilePath, _currentDrive);
+            await oneDriveApi.UploadFile(par.FilePath, _currentDrive);
             par.UploadRatio = 1;
         }
 
@@ -90,8 +90,7 @@ namespace MUploadOneDrive
             wb.OneDriveApi = oneDriveApi;
             wb.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             wb.ShowDialog();
-            var r = wb.DialogResult;
-            if (r == System.Windows.Forms.DialogResult.Cancel)
+            if (wb.DialogResult == System.Windows.Forms.DialogResult.Cancel)
             {
                 IsLogin = false;
                 r1 = true;
