@@ -17,7 +17,7 @@ namespace MUploadOneDrive
     public class OneDriveCloud : BaseUploadConfig
     {
         public static bool IsLogin = false;
-        private static string upload_Folder;
+        private static string _uploadFolder;
         private static OneDriveApi oneDriveApi; //One Drive API
 
         private string appId = "YOUR_ONEDRIVE_APP_ID";
@@ -85,7 +85,7 @@ namespace MUploadOneDrive
 
         public override async Task<bool> SignOut()
         {
-            var r1 = false;
+            var signedOut = false;
             var wb = new WebForm();
             wb.OneDriveApi = oneDriveApi;
             wb.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
@@ -93,13 +93,13 @@ namespace MUploadOneDrive
             if (wb.DialogResult == System.Windows.Forms.DialogResult.Cancel)
             {
                 IsLogin = false;
-                r1 = true;
+                signedOut = true;
                 string cachePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $@"Cache\ondrive.txt");
                 File.Delete(cachePath);
                 oneDriveApi = null;
             }
 
-            return r1;
+            return signedOut;
         }
 
         public override async Task<bool> SignIn()
@@ -172,8 +172,8 @@ namespace MUploadOneDrive
         public override async Task<bool> SetUploadFolder(string uploadFolder)
         {
             if (string.IsNullOrEmpty(uploadFolder)) return await Task.FromResult(false);
-            if (uploadFolder == upload_Folder) return await Task.FromResult(true);
-            upload_Folder = uploadFolder;
+            if (uploadFolder == _uploadFolder) return await Task.FromResult(true);
+            _uploadFolder = uploadFolder;
             foreach (var item in _folderInfos)
             {
                 if (item.Name == uploadFolder)
