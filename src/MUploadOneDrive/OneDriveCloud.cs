@@ -52,7 +52,7 @@ namespace MUploadOneDrive
         {
             return "https://login.live.com/oauth20_token.srf";
         }
-        private static OneDriveItem _currentDrive;
+        private static OneDriveItem _currentFolder;
         public override async Task UploadFiles(UploadParam par, CancellationTokenSource cancelToken)
         {
             var fileToUpload = new FileInfo(par.FilePath);
@@ -62,7 +62,7 @@ namespace MUploadOneDrive
             }
             oneDriveApi.UploadProgressChanged += OneDriveApi_UploadProgressChanged;
             par.UploadRatio = 0;
-            await oneDriveApi.UploadFile(par.FilePath, _currentDrive);
+            await oneDriveApi.UploadFile(par.FilePath, _currentFolder);
             par.UploadRatio = 1;
         }
 
@@ -70,7 +70,7 @@ namespace MUploadOneDrive
         {
             Console.WriteLine(sender.ToString() + " Percent:" + e.ProgressPercentage.ToString());
 
-            double CompletePercent = (e.ProgressPercentage / 100.0);
+            double completeRatio = (e.ProgressPercentage / 100.0);
             var item = uploadpar.FirstOrDefault(x => x.FilePath.EndsWith(sender.ToString()));
             if (item != null)
             {
@@ -79,7 +79,7 @@ namespace MUploadOneDrive
                     uploadpar.Remove(item);
                     return;
                 }
-                item.UploadRatio = Math.Round(CompletePercent, 2);
+                item.UploadRatio = Math.Round(completeRatio, 2);
             }
         }
 
@@ -178,7 +178,7 @@ namespace MUploadOneDrive
             {
                 if (item.Name == uploadFolder)
                 {
-                    _currentDrive = item;
+                    _currentFolder = item;
                 }
             }
 
